@@ -1,0 +1,17 @@
+internal sealed class FnvHasher
+{
+	internal static uint ComputeHash(string text)
+	{
+		uint num = 0u;
+		if (text != null)
+		{
+			// 32-bit FNV-1a: XOR each UTF-16 character, then multiply; null gives 0.
+			num = 2166136261u;
+			for (int i = 0; i < text.Length; i++)
+			{
+				num = (text[i] ^ num) * 16777619u;
+			}
+		}
+		return num;
+	}
+}
