@@ -97,8 +97,8 @@ namespace pelnovel
 		}
 		public static void ModelObjectsByFilterFromPlugin(List<ModelObject> modelObjects, string filterData)
 		{
-            // Saved data has the form "operation;filter", for example "2; standard" gives
-            // operation 2 and filter " standard". Any other number of fields, or an operation that
+            // Saved data has the form "operation;filter", for example "2;standard" gives
+            // operation 2 and filter "standard". Any other number of fields, or an operation that
             // is not an integer, leaves the list unchanged.
             string[] filters = filterData.Split(';');
             if (filters.Length == MAX_FILTERS)
@@ -415,7 +415,7 @@ namespace pelnovel
                 
                 string[] filters = saveLoadTB.Text.Split(';');
                 if (filters.Length == MAX_FILTERS) { filters[COMBO_OPERATIONS] = operationsComboBox.SelectedIndex.ToString(); SaveDataToTB(filters); }
-                else { saveLoadTB.Text = operationsComboBox.SelectedIndex + "; "; }
+                else { saveLoadTB.Text = operationsComboBox.SelectedIndex + ";"; }
                 _comboBoxOperationIsChanged = true;
             }
         }
@@ -429,14 +429,14 @@ namespace pelnovel
                 string[] filters = saveLoadTB.Text.Split(';');
                 // Only the filter field is replaced, and the stored operation is kept.
                 if (filters.Length == MAX_FILTERS) { filters[COMBO_FILTERS] = filtersComboBox.Text; SaveDataToTB(filters); }
-                else { saveLoadTB.Text = DEFAULT_OPERATION_INDEX + "; " + filtersComboBox.Text; }
+                else { saveLoadTB.Text = DEFAULT_OPERATION_INDEX + ";" + filtersComboBox.Text; }
                 _comboBoxOperationIsChanged = true;
             }
         }
 
         /// <summary>
-        /// Fields are joined with "; ". A later Split(';') therefore yields the filter name with a
-        /// leading space, for example "1; standard" gives " standard".
+        /// Fields are joined with ";", so a later Split(';') gives them back as they were, for
+        /// example "1;standard" gives "standard".
         /// </summary>
         void SaveDataToTB(string[] filters)
         {
@@ -444,7 +444,7 @@ namespace pelnovel
             bool first = true;
             foreach (string filter in filters)
             {
-                if (!first) saveData = saveData + "; " + filter;
+                if (!first) saveData = saveData + ";" + filter;
                 else { first = false; saveData = filter; }
             }
             saveLoadTB.Text = saveData;

@@ -316,8 +316,11 @@ namespace pelnovel
         public void WriteLogFile()
         {
             // Excel is used only when its COM ProgID is registered; otherwise the log is written
-            // as semicolon-separated text.
-            if (Type.GetTypeFromProgID("Excel.Application") == null)
+            // as semicolon-separated text. Where there is no COM at all (Mono), the lookup throws
+            // NotImplementedException, which means the same.
+            Type excelType = null;
+            try { excelType = Type.GetTypeFromProgID("Excel.Application"); } catch (NotImplementedException) { }
+            if (excelType == null)
             {
                 WriteLogFileAsCSV();
             }
@@ -679,16 +682,16 @@ namespace pelnovel
                         case EventType.WARNING:
 
                             Microsoft.Office.Interop.Excel.Range cellWarningStart = workSheet.Cells[index + 1, 1];
-                            // Colouring stops at column 6, so with all seven columns shown the
-                            // seventh cell of a warning row keeps its default colour.
-                            Microsoft.Office.Interop.Excel.Range cellWarningEnd = workSheet.Cells[index + 1, 6];
+                            // The whole row of the data block, excelCellMessage (7) columns, is
+                            // coloured.
+                            Microsoft.Office.Interop.Excel.Range cellWarningEnd = workSheet.Cells[index + 1, excelCellMessage];
 
                             workSheet.Range[cellWarningStart, cellWarningEnd].Font.Color = Color.Orange;
 
                             break;
                         case EventType.ERROR:
                             Microsoft.Office.Interop.Excel.Range cellErrorStart = workSheet.Cells[index + 1, 1];
-                            Microsoft.Office.Interop.Excel.Range cellErrorEnd = workSheet.Cells[index + 1, 6];
+                            Microsoft.Office.Interop.Excel.Range cellErrorEnd = workSheet.Cells[index + 1, excelCellMessage];
 
                             workSheet.Range[cellErrorStart, cellErrorEnd].Font.Color = Color.Red;
                             break;
