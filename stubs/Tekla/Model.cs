@@ -315,18 +315,19 @@ namespace Tekla.Structures.Model
 
         public double Diameter { get; set; }
 
-        internal RebarGeometry Copy() => new RebarGeometry(
-            new PolyLine { Points = new ArrayList(Shape.Points.Cast<Point>().Select(p => new Point(p)).ToList()) },
+        internal RebarGeometry Copy(Matrix transform) => new RebarGeometry(
+            new PolyLine { Points = new ArrayList(Shape.Points.Cast<Point>().Select(transform.Transform).ToList()) },
             new ArrayList(BendingRadiuses), Diameter);
     }
 
     public abstract class Reinforcement : ModelObject
     {
-        /// <summary>The host's part: the bars' geometries, as Tekla would compute them.</summary>
+        /// <summary>The host's part: the bars' geometries in global coordinates, as Tekla would compute them.</summary>
         public List<RebarGeometry> Geometries { get; } = new List<RebarGeometry>();
 
-        /// <summary>New copies of the geometries on every call.</summary>
-        public ArrayList GetRebarGeometries(bool withHooks) => new ArrayList(Geometries.Select(g => g.Copy()).ToList());
+        /// <summary>New copies of the geometries on every call, in the current work plane.</summary>
+        public ArrayList GetRebarGeometries(bool withHooks) =>
+            new ArrayList(Geometries.Select(g => g.Copy(TransformationPlane.Current.TransformationMatrixToLocal)).ToList());
     }
 
     public class SingleRebar : Reinforcement { }

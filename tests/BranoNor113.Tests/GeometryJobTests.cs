@@ -46,6 +46,24 @@ namespace BranoNor113.Tests
             list = new List<Polygon>();
             output.WriteLine("GetShape L " + GetProjectedShape.GetShape(l.Identifier, ref list));
             foreach (var p in list) output.WriteLine(string.Join(" ", p.Points.Cast<Point>()));
+            var model = new Model();
+            Action<string, List<LineSegment>> show = (n, ls) => output.WriteLine(n + ": " + string.Join(" | ", ls.Select(x => x.Point1 + "-" + x.Point2 + " L=" + Geo.GetDistanceBeetveenTwoPoints3D(x.Point1, x.Point2).ToString("0.##"))));
+            var single = new SingleRebar().With(Bars.LBar(0));
+            show("single", Unfold.RebarSingle(single, true, model));
+            show("single not longest", Unfold.RebarSingle(single, false, model));
+            show("two", Unfold.RebarSingle(new SingleRebar().With(Bars.Geometry(10, 20, new Point(0,0,0), new Point(0,700,0))), true, model));
+            var group = new RebarGroup().With(Bars.LBar(0), Bars.LBar(100), Bars.LBar(200));
+            show("group", Unfold.RebarGroup(group, model));
+            show("auto", Unfold.RebarAuto(new List<Reinforcement>{single, group}, true, model));
+            show("auto groups", Unfold.RebarAuto(new List<Reinforcement>{group, new RebarGroup().With(Bars.LBar(300))}, true, model));
+            Func<double, RebarGeometry> bent = y => Bars.Geometry(10, 20, new Point(0, y, 0), new Point(1000, y, 0), new Point(1000, y, 500));
+            Func<double, double, RebarGeometry> straight = (x, z) => Bars.Geometry(8, 0, new Point(x, -50, z), new Point(x, 250, z));
+            foreach (var cross in new[]{ 100.0, 150.0 }) {
+              var mesh = new RebarMesh { CrossDistances = new ArrayList{cross, cross}, LongitudinalDistances = new ArrayList{300.0, 300.0}, LeftOverhangCross = 50 }
+                .With(bent(0), bent(100), bent(200), straight(200, 9), straight(500, 9), straight(800, 9));
+              show("mesh " + cross, Unfold.RebarMesh(mesh, true, model));
+              show("mesh nl " + cross, Unfold.RebarMesh(mesh, false, model));
+            }
             Assert.True(false);
         }
     }

@@ -41,3 +41,21 @@ namespace BranoNor113.Tests
         internal static Point Elevation(double x, double z, double y) => new Point(x, y, z);
     }
 }
+namespace BranoNor113.Tests
+{
+    internal static class Bars
+    {
+        internal static RebarGeometry Geometry(double diameter, double radius, params Point[] points) =>
+            new RebarGeometry(new PolyLine { Points = new System.Collections.ArrayList(points) }, new System.Collections.ArrayList { radius }, diameter);
+
+        /// <summary>An L bar (0,0,z) (1000,0,z) (1000,500,z), bending radius 20, diameter 10.</summary>
+        internal static RebarGeometry LBar(double z) => Geometry(10, 20, new Point(0, 0, z), new Point(1000, 0, z), new Point(1000, 500, z));
+
+        internal static T With<T>(this T reinforcement, params RebarGeometry[] geometries) where T : Reinforcement
+        {
+            reinforcement.Geometries.AddRange(geometries);
+            reinforcement.Insert();
+            return reinforcement;
+        }
+    }
+}
