@@ -17,13 +17,13 @@ namespace Tekla.Structures
 
     public static class TeklaStructures
     {
-        /// <summary>The host's main window; here no window stands behind it.</summary>
-        public static IWin32Window MainWindow { get; } = new NoWindow();
+        private static Control mainWindow;
 
-        private sealed class NoWindow : IWin32Window
-        {
-            public IntPtr Handle => IntPtr.Zero;
-        }
+        /// <summary>
+        /// The host's main window; here a control that is never shown and belongs to no form, so a
+        /// form shown with it as owner gets no owner. Mono's Form.Show(owner) needs a real handle.
+        /// </summary>
+        public static IWin32Window MainWindow => mainWindow ?? (mainWindow = new Control());
     }
 
     public static class TeklaStructuresSettings
