@@ -55,9 +55,10 @@ namespace pelnovel
             double c = Vector.Dot(d1, r), b = Vector.Dot(d1, d2);
             double denominator = a * e - b * b;
             double s = 0, t;
-            if (a > 0 && denominator > 1e-9 * a * e)
+            if (a > 0 && (denominator > 1e-9 * a * e || e == 0))
             {
-                s = (b * f - c * e) / denominator;
+                // A second segment of no length is a point: s projects it onto the first.
+                s = e > 0 ? (b * f - c * e) / denominator : -c / a;
                 if (!extendToLines)
                 {
                     s = Clamp(s);

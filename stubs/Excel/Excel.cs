@@ -81,9 +81,6 @@ namespace Microsoft.Office.Interop.Excel
             File.WriteAllLines(fileName, Enumerable.Range(1, rows).Select(row => string.Join("\t",
                 Enumerable.Range(1, columns).Select(column => Values.TryGetValue(Tuple.Create(row, column), out object v) ? Convert.ToString(v) : string.Empty))));
         }
-
-        /// <summary>The font colour given to a cell, or null.</summary>
-        public object GetColor(int row, int column) => Colors.TryGetValue(Tuple.Create(row, column), out object color) ? color : null;
     }
 
     /// <summary>A block of cells from (Row1, Column1) to (Row2, Column2).</summary>

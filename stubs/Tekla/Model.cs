@@ -166,7 +166,7 @@ namespace Tekla.Structures.Model
     {
         public Point StartPoint { get; set; } = new Point();
 
-        public Point EndPoint { get; set; } = new Point(1000, 0, 0);
+        public Point EndPoint { get; set; } = new Point();
 
         public string Name { get; set; } = string.Empty;
 
