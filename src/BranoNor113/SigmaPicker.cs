@@ -363,7 +363,7 @@ public class SigmaPicker
         SnapPointDescriptor snapPointDescriptor = e.CustomSnappedPoint ?? e.SnappedPoint;
         Vector3? vector = ((snapPointDescriptor != null) ? new Vector3?(snapPointDescriptor.BehavedPoint.Point) : null);
         IPickingSession session = listener.GetSession();
-        TolerationHitTypes hitTypes = e.SnappedPoint.SnappedPoint.HitTypes;
+        TolerationHitTypes hitTypes = e.SnappedPoint?.SnappedPoint.HitTypes ?? TolerationHitTypes.None;
         // True when the view plane's normal is almost parallel to the camera direction (|dot| >
         // 0.999), meaning the view is looked at head-on.
         bool flag = Math.Abs(e.ViewInfo.CoordinateSystem.UnitZ.Dot(e.ViewInfo.CameraDirection)) > ViewAlignmentTolerance;

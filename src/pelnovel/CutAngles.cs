@@ -526,7 +526,8 @@ namespace pelnovel
             for (int i = 0; i < p.Count; i++)
             {
                 int next = (i + 1) % p.Count;
-                bool isBounded = IsPolygonBounded(p[next], p[i]);
+                // A single face has no neighbour to join with.
+                bool isBounded = next != i && IsPolygonBounded(p[next], p[i]);
                 if (isBounded && IsCollinear(p[i], p[next]))
                 {
                     var go = new Polygon();

@@ -784,7 +784,7 @@ namespace pelnovel
                                     {
                                         nearestIntersections.Points.RemoveAt(index);
                                         nearestIntersections.Segments.RemoveAt(index);
-                                        nearestIntersections.Distances.Remove((double)index);
+                                        nearestIntersections.Distances.RemoveAt(index);
                                         angles.RemoveAt(index);
                                     }
                                 }

@@ -622,9 +622,9 @@ namespace pelnovel
                 }
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.ToString();
+                throw;
             }
         }
 
@@ -711,14 +711,14 @@ namespace pelnovel
 
                 workSheet.SaveAs(logFileStreamPaths);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                ex.ToString();
+                throw;
             }
             finally
             {
-                // Quit runs even after a failure so no hidden Excel process is left behind; errors
-                // are caught and not reported.
+                // Quit runs even after a failure so no hidden Excel process is left behind; the
+                // error still goes on to the caller.
                 excelApplication.Quit();
             }
         }

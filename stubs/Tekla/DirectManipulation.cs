@@ -80,8 +80,11 @@ namespace Tekla.BIM.DirectManipulation.Features
 
         public IPickingSession GetSession() => this;
 
-        /// <summary>The user moves the cursor to a snapped point; returns the point the tool resolved.</summary>
-        public Vector3 MoveCursor(Vector3 point) => Resolve(point).BehavedPoint.Point;
+        /// <summary>
+        /// The user moves the cursor to a snapped point, or (null) where nothing snaps; returns the
+        /// point the tool resolved.
+        /// </summary>
+        public Vector3? MoveCursor(Vector3? point) => Resolve(point)?.BehavedPoint.Point;
 
         /// <summary>The user picks a point: resolved, handed to the tool, then kept in the history.</summary>
         public void PickPoint(Vector3 point)
@@ -103,9 +106,10 @@ namespace Tekla.BIM.DirectManipulation.Features
         /// <summary>The user ends the pick (Esc), as the tool's own StopPicking does.</summary>
         public void EndPick() => StopPicking();
 
-        private SnapPointDescriptor Resolve(Vector3 point)
+        private SnapPointDescriptor Resolve(Vector3? point)
         {
-            PickPointResolveEventArgs e = new PickPointResolveEventArgs(new SnapPointDescriptor(new SnappedPoint(point, TolerationHitTypes.Snap)), View, SnapStep);
+            SnapPointDescriptor snapped = point.HasValue ? new SnapPointDescriptor(new SnappedPoint(point.Value, TolerationHitTypes.Snap)) : null;
+            PickPointResolveEventArgs e = new PickPointResolveEventArgs(snapped, View, SnapStep);
             resolve(this, e);
             return e.CustomSnappedPoint ?? e.SnappedPoint;
         }

@@ -83,6 +83,10 @@ namespace BranoNor113.Tests
             log.SaveLoadProperty = "1;0;0";
             log.WriteLogFile();
             Assert.Equal(lines, File.ReadAllLines(file));
+
+            // A file that cannot be written is a failure the caller sees.
+            log.FilePath = Path.Combine(folder, "missing");
+            Assert.ThrowsAny<IOException>(() => log.WriteLogFile());
         }
 
         [Fact]

@@ -117,6 +117,9 @@ namespace BranoNor113.Tests
         {
             host.PickPoint(new Vector3(0, 0, 0));
             host.MoveCursor(new Vector3(700, 0, 0));
+            // Where nothing snaps, the preview falls back to the picks alone.
+            Assert.Null(host.MoveCursor(null));
+            Assert.Empty(Preview.Lines);
             host.UndoPick();
             Assert.Empty(Preview.Lines);
             host.PickPoint(new Vector3(100, 0, 0));
