@@ -143,7 +143,7 @@ public class SigmaPicker
         pickedPoints.Clear();
         graphicsContext = connection.GraphicsDrawer.OpenContext();
         pickerService = connection.Picker;
-        pickerService.StartMultiPick(PickType.Line, prompt, PickMove, PickerEnding, PickPoint, PickPointResolve);
+        pickerService.StartMultiPick(PickType.Line, prompt, PickPoint, PickerEnding, UndoPick, PickPointResolve);
     }
 
     /// <summary>
@@ -191,12 +191,12 @@ public class SigmaPicker
         {
             // A dimension is drawn only when the cursor point was appended after at least one
             // picked point.
-            int num = ((!nextPoint.HasValue) ? (-1) : list.IndexOf(nextPoint.Value));
-            if (num > 0)
+            int nextIndex = nextPoint.HasValue ? list.IndexOf(nextPoint.Value) : -1;
+            if (nextIndex > 0)
             {
                 // Dimensions are measured in the global XY plane.
                 Plane3 plane = new Plane3(UnitVector3.UnitZ, 0.0);
-                graphicsContext.DrawMeasureWithExtension(plane, list[num - 1], list[num], DimExtension);
+                graphicsContext.DrawMeasureWithExtension(plane, list[nextIndex - 1], list[nextIndex], DimExtension);
             }
         }
         OnDrawPreview(list);
@@ -309,9 +309,9 @@ public class SigmaPicker
     {
         if (pickedPoints.Count != 0)
         {
-            // Only the XY distance counts, so a point within 0.5 in plan of the last pick is
-            // treated as a duplicate and not previewed.
-            return (pickedPoints.Last() - point).ToVector2XY().Length > 0.5;
+            // Only the XY distance counts, so a point within DimTolerance in plan of the last pick
+            // is treated as a duplicate and not previewed.
+            return (pickedPoints.Last() - point).ToVector2XY().Length > DimTolerance;
         }
         return true;
     }
@@ -327,20 +327,19 @@ public class SigmaPicker
                 pickingFinished = false;
                 // The buffer is copied before the background thread starts because pickedPoints is
                 // cleared right after, while the thread still reads its copy.
-                List<Vector3> PickedPoints = new List<Vector3>(pickedPoints);
+                List<Vector3> points = new List<Vector3>(pickedPoints);
                 IGraphicsContext context = graphicsContext;
                 // Part picking runs on its own thread so this callback can return and the line
                 // picker can finish.
-                new Thread((ThreadStart)delegate
+                new Thread(() =>
                 {
-                    Thread currentThread = Thread.CurrentThread;
-                    currentThread.IsBackground = true;
+                    Thread.CurrentThread.IsBackground = true;
                     // The short sleep lets the line picker end before the part picker starts.
                     Thread.Sleep(100);
                     List<ModelObject> list = PickParts();
-                    if (PickedPoints.Count == 2 && list.Count > 0)
+                    if (points.Count == 2 && list.Count > 0)
                     {
-                        CreateComponent(context, PickedPoints, list);
+                        CreateComponent(context, points, list);
                         return;
                     }
                     context.Clear();
@@ -361,53 +360,54 @@ public class SigmaPicker
     private void PickPointResolve(IPickerListener listener, PickPointResolveEventArgs e)
     {
         SnapPointDescriptor snapPointDescriptor = e.CustomSnappedPoint ?? e.SnappedPoint;
-        Vector3? vector = ((snapPointDescriptor != null) ? new Vector3?(snapPointDescriptor.BehavedPoint.Point) : null);
+        Vector3? point = snapPointDescriptor?.BehavedPoint.Point;
         IPickingSession session = listener.GetSession();
         TolerationHitTypes hitTypes = e.SnappedPoint?.SnappedPoint.HitTypes ?? TolerationHitTypes.None;
         // True when the view plane's normal is almost parallel to the camera direction (|dot| >
         // 0.999), meaning the view is looked at head-on.
-        bool flag = Math.Abs(e.ViewInfo.CoordinateSystem.UnitZ.Dot(e.ViewInfo.CameraDirection)) > ViewAlignmentTolerance;
+        bool headOnView = Math.Abs(e.ViewInfo.CoordinateSystem.UnitZ.Dot(e.ViewInfo.CameraDirection)) > ViewAlignmentTolerance;
         Plane3 plane = new Plane3(e.ViewInfo.CoordinateSystem.UnitZ, e.ViewInfo.CoordinateSystem.Origin);
-        bool flag2 = false;
-        if (vector.HasValue && (hitTypes.HasFlag(TolerationHitTypes.Snap) || hitTypes == TolerationHitTypes.Custom) && session.History != null)
+        bool rounded = false;
+        if (point.HasValue && (hitTypes.HasFlag(TolerationHitTypes.Snap) || hitTypes == TolerationHitTypes.Custom) && session.History != null)
         {
             PickEventArgs pickEventArgs = session.History.Last;
             if (pickEventArgs != null && pickEventArgs.Point != null && session.History.Count > 0)
             {
-                Vector3 vector2 = vector.Value - pickEventArgs.Point.BehavedPoint.Point;
-                if (flag)
+                Vector3 offset = point.Value - pickEventArgs.Point.BehavedPoint.Point;
+                if (headOnView)
                 {
                     // In a head-on view the offset's out-of-plane component is removed, so the
                     // distance is measured within the view plane.
-                    vector2 -= plane.Normal.Dot(vector2) * plane.Normal;
+                    offset -= plane.Normal.Dot(offset) * plane.Normal;
                 }
-                double num = e.RoundValue(vector2.Length, vector.Value, SnapStepType.Absolute);
-                // The point is only replaced when rounding moves it by more than 0.5 and the
-                // offset is longer than 0.5, so zero-length offsets are never normalized.
-                if (Math.Abs(num - vector2.Length) > 0.5 && vector2.Length > 0.5)
+                double roundedLength = e.RoundValue(offset.Length, point.Value, SnapStepType.Absolute);
+                // The point is only replaced when rounding moves it by more than DimTolerance and
+                // the offset is longer than DimTolerance, so zero-length offsets are never
+                // normalized.
+                if (Math.Abs(roundedLength - offset.Length) > DimTolerance && offset.Length > DimTolerance)
                 {
                     // The point is moved along the same direction to the rounded distance; for
                     // example, a length of 1234.4 rounded to 1200 places it 1200 from the previous
                     // pick.
-                    Vector3 vector3 = pickEventArgs.Point.BehavedPoint.Point + num * vector2.GetNormalized();
-                    vector = (flag ? DistancePlane3.ClosestPointTo(plane, vector3) : vector3);
-                    e.OverrideSnappedPoint(new SnappedPoint(vector.Value, TolerationHitTypes.Snap));
+                    Vector3 roundedPoint = pickEventArgs.Point.BehavedPoint.Point + roundedLength * offset.GetNormalized();
+                    point = headOnView ? DistancePlane3.ClosestPointTo(plane, roundedPoint) : roundedPoint;
+                    e.OverrideSnappedPoint(new SnappedPoint(point.Value, TolerationHitTypes.Snap));
                     e.Handled = true;
-                    flag2 = true;
+                    rounded = true;
                 }
             }
         }
         // When no rounding happened, a head-on view still projects the point onto the view plane.
-        if (vector.HasValue && flag && !flag2)
+        if (point.HasValue && headOnView && !rounded)
         {
-            vector = DistancePlane3.ClosestPointTo(plane, vector.Value);
-            e.OverrideSnappedPoint(new SnappedPoint(vector.Value, hitTypes));
+            point = DistancePlane3.ClosestPointTo(plane, point.Value);
+            e.OverrideSnappedPoint(new SnappedPoint(point.Value, hitTypes));
             e.Handled = true;
         }
-        Redraw(vector);
+        Redraw(point);
     }
 
-    private void PickPoint(IPickerListener listener, PickEventArgs e)
+    private void UndoPick(IPickerListener listener, PickEventArgs e)
     {
         if (pickedPoints.Count > 0)
         {
@@ -416,7 +416,7 @@ public class SigmaPicker
         }
     }
 
-    private void PickMove(IPickerListener listener, PickDeltaEventArgs e)
+    private void PickPoint(IPickerListener listener, PickDeltaEventArgs e)
     {
         SnappedPoint behavedPoint = e.Point.BehavedPoint;
         // Two collected points end the line pick and lead to part picking in PickerEnding.
@@ -441,18 +441,16 @@ public class SigmaPicker
             Picker picker = new Picker();
             firstObject = picker.PickObject(Picker.PickObjectEnum.PICK_ONE_PART, Localization.GetText(ResourceStrings.LookupString(84888)));
             bool pickPointFinished = false;
-            Thread thread = null;
             // The second pick runs on its own thread so that a middle mouse click can end it and
             // leave one picked part.
-            thread = new Thread((ThreadStart)delegate
+            Thread thread = new Thread(() =>
             {
-                Thread currentThread = Thread.CurrentThread;
-                currentThread.IsBackground = true;
+                Thread.CurrentThread.IsBackground = true;
                 secondObject = picker.PickObject(Picker.PickObjectEnum.PICK_ONE_PART, Localization.GetText(ResourceStrings.LookupString(84926)));
                 pickPointFinished = true;
             });
             thread.Start();
-            new Thread((ThreadStart)delegate
+            new Thread(() =>
             {
                 Thread.CurrentThread.IsBackground = true;
                 while (!pickPointFinished)
