@@ -205,7 +205,7 @@ namespace pelnovel
 			else
 			{
 				// Operation index 0 or an empty filter name leaves the list untouched.
-				if(!string.IsNullOrEmpty(filtersComboBox.Text) && operationsComboBox.SelectedIndex != 0)
+				if(!string.IsNullOrEmpty(filtersComboBox.Text) && operationsComboBox.SelectedIndex != DEFAULT_OPERATION_INDEX)
                 {
                     bool include = false;
                     if(operationsComboBox.SelectedIndex == 1) include = true;
@@ -236,7 +236,7 @@ namespace pelnovel
 				passFilter = bool.Parse(this.Invoke(new ObjectPassFilterHandler(this.ObjectPassFilter), modelObject).ToString());
             else
             {
-				if (!string.IsNullOrEmpty(filtersComboBox.Text) && operationsComboBox.SelectedIndex != 0)
+				if (!string.IsNullOrEmpty(filtersComboBox.Text) && operationsComboBox.SelectedIndex != DEFAULT_OPERATION_INDEX)
 	            {
 	                bool filterIncludeSelected = false;
 	                if (operationsComboBox.SelectedIndex == 1) filterIncludeSelected = true;
@@ -406,7 +406,7 @@ namespace pelnovel
         {
             // Runs on every index change, even reentrant ones, so the enabled state of the filter
             // box always follows the operation.
-            FilterControlioUpdate();
+            FilterControlUpdate();
             if (_comboBoxOperationIsChanged)
             {
                 // While this handler writes saveLoadTB, its TextChanged handler must not push the
@@ -456,9 +456,7 @@ namespace pelnovel
         /// </summary>
         void LoadFilter(string[] filters)
         {
-            int length = filters.Length;
-            int maxFilters = MAX_FILTERS;
-            if (length == maxFilters)
+            if (filters.Length == MAX_FILTERS)
             {
                 // int.Parse throws on text that is not a number. The value must also be a valid
                 // item index of the operations box.
@@ -468,10 +466,10 @@ namespace pelnovel
             else { operationsComboBox.SelectedIndex = DEFAULT_OPERATION_INDEX; filtersComboBox.Text = string.Empty; }
         }
         
-        void FilterControlioUpdate()
+        void FilterControlUpdate()
         {
             // Operation 0 applies no filter, so choosing a filter name is disabled.
-            if (operationsComboBox.SelectedIndex == 0) filtersComboBox.Enabled = false;
+            if (operationsComboBox.SelectedIndex == DEFAULT_OPERATION_INDEX) filtersComboBox.Enabled = false;
             else filtersComboBox.Enabled = true;
         }
         
@@ -481,7 +479,7 @@ namespace pelnovel
         /// </summary>
         void FilterControlLoad(object sender, EventArgs e)
         {
-            FilterControlioUpdate();
+            FilterControlUpdate();
             UpdateFilterSavedFilters();
         }
 		#endregion
@@ -508,14 +506,12 @@ namespace pelnovel
         int TextWidth(ComboBox comboBox)
         {
             int maxWidth = 0;
-            int temp = 0;
             foreach (object obj in comboBox.Items)
             {
                 Size size = TextRenderer.MeasureText(obj.ToString(), comboBox.Font);
-                temp = size.Width;
-                if (temp > maxWidth)
+                if (size.Width > maxWidth)
                 {
-                    maxWidth = temp;
+                    maxWidth = size.Width;
                 }
             }
             return maxWidth;
@@ -526,8 +522,6 @@ namespace pelnovel
             Model model = new Model();
             if (model.GetConnectionStatus())
             {
-                string modelPath = model.GetInfo().ModelPath;
-                
                 List<string> directoriesWithAdvance = new List<string>();
                 
                 //Get the directories that may hold filter files from the advanced options
@@ -594,7 +588,7 @@ namespace pelnovel
                     {
                         // The extension is compared case-insensitively by upper-casing it. Only
                         // the file name without extension is listed.
-                        if (Path.GetExtension(file).ToUpper() == ".SOBJGRP")
+                        if (Path.GetExtension(file).ToUpper() == FILTER_EXTENSION)
                         {
                             fileList.Add(Path.GetFileNameWithoutExtension(file));
                         }
@@ -613,7 +607,7 @@ namespace pelnovel
                 // the option folders.
                 foreach (string file in Directory.GetFiles(modelPath + @"\attributes\"))
                 {
-                    if (Path.GetExtension(file).ToUpper() == ".SOBJGRP")
+                    if (Path.GetExtension(file).ToUpper() == FILTER_EXTENSION)
                     {
                         fileList.Add(Path.GetFileNameWithoutExtension(file));
                     }
