@@ -463,9 +463,7 @@ namespace pelnovel
 
         private void ParentFormResize(object sender, EventArgs e)
         {
-            FormWindowState parentFormWindow = ParentForm.WindowState;
-
-            if (parentFormWindow == FormWindowState.Minimized)
+            if (ParentForm.WindowState == FormWindowState.Minimized)
             {
                 logForm.WindowState = FormWindowState.Minimized;
             }
@@ -549,9 +547,7 @@ namespace pelnovel
 
         private void SetControlsFromSettings(String[] settings)
         {
-            int settingCount = settings.Length;
-
-            if (settingCount == 3)
+            if (settings.Length == 3)
             {
                 // int.Parse throws on non-numeric parts, and an index outside the item count
                 // throws when assigned to SelectedIndex.
@@ -597,34 +593,26 @@ namespace pelnovel
         #region Write excel and csv files
         private void WriteLogFileAsCSV()
         {
-            try
-            {
-                // The file name is prefixed with an underscore, e.g. FileName "run" and FilePath
-                // "C:\logs" give C:\logs\_run.csv.
-                string fileNameWithSymbols = Path.Combine(filePath, String.Format("_{0}{1}", fileName, csv));
+            // The file name is prefixed with an underscore, e.g. FileName "run" and FilePath
+            // "C:\logs" give C:\logs\_run.csv.
+            string fileNameWithSymbols = Path.Combine(filePath, String.Format("_{0}{1}", fileName, csv));
 
-                // A nonzero fileOverwrite appends to an existing file; otherwise, or when the file
-                // is absent, the file is created or truncated. Each append writes a fresh title
-                // row before the events.
-                using (var logFileStreamPaths = new FileStream(fileNameWithSymbols, fileOverwrite != 0 && File.Exists(fileNameWithSymbols) ? FileMode.Append : FileMode.Create, FileAccess.Write))
+            // A nonzero fileOverwrite appends to an existing file; otherwise, or when the file
+            // is absent, the file is created or truncated. Each append writes a fresh title
+            // row before the events.
+            using (var logFileStream = new FileStream(fileNameWithSymbols, fileOverwrite != 0 && File.Exists(fileNameWithSymbols) ? FileMode.Append : FileMode.Create, FileAccess.Write))
+            {
+                using (var streamWriter = new StreamWriter(logFileStream, Encoding.UTF8))
                 {
-                    using (var streamWriter = new StreamWriter(logFileStreamPaths, Encoding.UTF8))
+                    WriteCsvText(allEventTitles, streamWriter);
+
+                    foreach (var ev in events)
                     {
-                        WriteCsvText(allEventTitles, streamWriter);
-
-                        foreach (var ev in events)
-                        {
-                            WriteEventRowCsv(streamWriter, ev);
-                        }
-
-                        streamWriter.WriteLine();
+                        WriteEventRowCsv(streamWriter, ev);
                     }
-                }
 
-            }
-            catch (Exception)
-            {
-                throw;
+                    streamWriter.WriteLine();
+                }
             }
         }
 
@@ -637,18 +625,18 @@ namespace pelnovel
                 excelApplication.Visible = false;
                 excelApplication.DisplayAlerts = false;
 
-                string logFileStreamPaths = Path.Combine(filePath, String.Format("_{0}{1}", fileName, excel));
+                string logFilePath = Path.Combine(filePath, String.Format("_{0}{1}", fileName, excel));
 
                 // fileOverwrite 0 starts a new workbook and replaces any existing file; any other
                 // value opens the existing file and writes from A1 over its first rows, so it does
                 // not append as the CSV branch does.
-                if (fileOverwrite == 0 || !File.Exists(logFileStreamPaths))
+                if (fileOverwrite == 0 || !File.Exists(logFilePath))
                 {
                     excelApplication.Workbooks.Add();
                 }
                 else
                 {
-                    excelApplication.Workbooks.Open(logFileStreamPaths);
+                    excelApplication.Workbooks.Open(logFilePath);
                 }
 
                 Microsoft.Office.Interop.Excel._Worksheet workSheet = (Microsoft.Office.Interop.Excel._Worksheet)excelApplication.ActiveSheet;
@@ -709,11 +697,7 @@ namespace pelnovel
 
                 workSheet.Columns.AutoFit();
 
-                workSheet.SaveAs(logFileStreamPaths);
-            }
-            catch (Exception)
-            {
-                throw;
+                workSheet.SaveAs(logFilePath);
             }
             finally
             {
