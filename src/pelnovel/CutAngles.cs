@@ -70,7 +70,7 @@ namespace pelnovel
             // The RAW solid is read only for its extreme points. These two points are passed on as
             // plane origins to every end face.
             solid = selectedPart.GetSolid(Solid.SolidCreationTypeEnum.RAW);
-            var lcs = solid.MaximumPoint;
+            var globalOrigin = solid.MaximumPoint;
             var secondaryOrigin = solid.MinimumPoint;
             // Each remaining polygon is taken as one end cut. Each pass switches to a plane built
             // on that face, so the points from the RAW solid are added to the temporary plane and
@@ -79,14 +79,14 @@ namespace pelnovel
             {
                 // The flag must be read before the temporary plane begins, while the face points
                 // are still in part coordinates.
-                bool boundedSide = IsPolygonBoundedOnX0Side(normalPolygon, solidMaximumPoint, solidMinimumPoint);
+                bool fullDepth = SpansFullDepth(normalPolygon, solidMaximumPoint, solidMinimumPoint);
                 var tempSetPlane = new SetPlane(new Model());
-                tempSetPlane.Add(new Point[] { lcs, secondaryOrigin });
-                tempSetPlane.Begin(getPlane(Geo.ConvertPolygon(normalPolygon)));
+                tempSetPlane.Add(new Point[] { globalOrigin, secondaryOrigin });
+                tempSetPlane.Begin(GetPlane(Geo.ConvertPolygon(normalPolygon)));
                 // Called inside the face plane, so the floor value says on which side of this
                 // face's plane the solid lies, and so which end the face belongs to.
                 int coordinateFloor = GetCoordinateFloor(selectedPart);
-                ComputeXZBevelSaw(selectedPart, coordinateFloor, lcs, secondaryOrigin, boundedSide);
+                ComputeXZBevelSaw(selectedPart, coordinateFloor, globalOrigin, secondaryOrigin, fullDepth);
                 tempSetPlane.End();
             }
             setPlane.End();
@@ -97,71 +97,71 @@ namespace pelnovel
         /// marks the end side and fills the End properties; any other floor value fills the Start
         /// properties.
         /// </summary>
-        private void ComputeXZBevelSaw(Part TemporaryPart, int coordinatefloor, Point globalOrigin, Point secondaryOrigin, bool boundedside)
+        private void ComputeXZBevelSaw(Part part, int coordinateFloor, Point globalOrigin, Point secondaryOrigin, bool fullDepth)
         {
-            var gun = new Point();
-            var gun2 = new Point(100, 0, 0);
-            var gun3 = new Point(0, 100, 0);
-            var run = new SetPlane(new Model());
-            run.Add(new Point[] { gun, gun2, gun3, secondaryOrigin, globalOrigin });
+            var faceOrigin = new Point();
+            var faceXPoint = new Point(100, 0, 0);
+            var faceYPoint = new Point(0, 100, 0);
+            var partPlane = new SetPlane(new Model());
+            partPlane.Add(new Point[] { faceOrigin, faceXPoint, faceYPoint, secondaryOrigin, globalOrigin });
             // The three reference points and both origins are registered before the part plane
             // begins, so afterwards they hold part coordinates of the face plane's origin and its
             // X and Y axis points.
-            run.Begin(TemporaryPart.GetCoordinateSystem());
-            var temp = new Vector(gun2 - gun);
-            var temp2 = new Vector(gun3 - gun);
-            var setPlane = new GeometricPlane(gun, temp, temp2);
-            var planeNormal = setPlane.Normal;
+            partPlane.Begin(part.GetCoordinateSystem());
+            var faceXAxis = new Vector(faceXPoint - faceOrigin);
+            var faceYAxis = new Vector(faceYPoint - faceOrigin);
+            var facePlane = new GeometricPlane(faceOrigin, faceXAxis, faceYAxis);
+            var planeNormal = facePlane.Normal;
             planeNormal.Normalize();
-            var solid = TemporaryPart.GetSolid();
+            var solid = part.GetSolid();
             // Tests the planes one normal length either side of the face plane. If neither cuts
             // the solid, the face is passed over and no angle is written.
-            var intersectXhhhYZ = Intersect.IntersectAllFaces(solid, gun + (Point)planeNormal, gun2 + (Point)planeNormal, gun3 + (Point)planeNormal);
-            var intersectXlllYZ = Intersect.IntersectAllFaces(solid, gun - (Point)planeNormal, gun2 - (Point)planeNormal, gun3 - (Point)planeNormal);
-            if (intersectXhhhYZ.Count > 0 || intersectXlllYZ.Count > 0)
+            var intersectionsAbove = Intersect.IntersectAllFaces(solid, faceOrigin + planeNormal, faceXPoint + planeNormal, faceYPoint + planeNormal);
+            var intersectionsBelow = Intersect.IntersectAllFaces(solid, faceOrigin - planeNormal, faceXPoint - planeNormal, faceYPoint - planeNormal);
+            if (intersectionsAbove.Count > 0 || intersectionsBelow.Count > 0)
             {
                 Point p1 = null, p2 = null, p3 = null, p4 = null;
-                var bevelsaw1 = new Vector(100, 0, 0);
-                var bevelsaw2 = new Vector(0, 100, 0);
-                var bevelsaw3 = new Vector(0, 0, 100);
-                GeometricPlane upperPlane1 = new GeometricPlane(globalOrigin, bevelsaw1, bevelsaw3);
-                GeometricPlane upperPlane2 = new GeometricPlane(secondaryOrigin, bevelsaw1, bevelsaw3);
+                var xDirection = new Vector(100, 0, 0);
+                var yDirection = new Vector(0, 100, 0);
+                var zDirection = new Vector(0, 0, 100);
+                GeometricPlane xzPlane1 = new GeometricPlane(globalOrigin, xDirection, zDirection);
+                GeometricPlane xzPlane2 = new GeometricPlane(secondaryOrigin, xDirection, zDirection);
 
                 // Lines where the face plane meets the XZ planes through the two origins. If the
                 // face is parallel to XZ, either line is null and no angle is found.
-                Line xyPlaneIntersection = Intersection.PlaneToPlane(setPlane, upperPlane1);
-                Line xyPlaneIntersection2 = Intersection.PlaneToPlane(setPlane, upperPlane2);
-                if (xyPlaneIntersection != null && xyPlaneIntersection2 != null)
+                Line xzPlaneIntersection = Intersection.PlaneToPlane(facePlane, xzPlane1);
+                Line xzPlaneIntersection2 = Intersection.PlaneToPlane(facePlane, xzPlane2);
+                if (xzPlaneIntersection != null && xzPlaneIntersection2 != null)
                 {
                     try
                     {
-                        GeometricPlane plane1 = new GeometricPlane(globalOrigin, bevelsaw1, bevelsaw2);
-                        GeometricPlane plane2 = new GeometricPlane(secondaryOrigin, bevelsaw1, bevelsaw2);
-                        GeometricPlane plane3 = new GeometricPlane(secondaryOrigin, bevelsaw3, bevelsaw2);
-                        GeometricPlane plane4 = new GeometricPlane(globalOrigin, bevelsaw3, bevelsaw2);
+                        GeometricPlane plane1 = new GeometricPlane(globalOrigin, xDirection, yDirection);
+                        GeometricPlane plane2 = new GeometricPlane(secondaryOrigin, xDirection, yDirection);
+                        GeometricPlane plane3 = new GeometricPlane(secondaryOrigin, zDirection, yDirection);
+                        GeometricPlane plane4 = new GeometricPlane(globalOrigin, zDirection, yDirection);
 
                         // Each line is met first with the XY planes through the origins. Where a
                         // line runs parallel to one, the YZ planes are used in its place.
-                        p1 = Intersection.LineToPlane(xyPlaneIntersection, plane1);
-                        p2 = Intersection.LineToPlane(xyPlaneIntersection, plane2);
-                        p3 = Intersection.LineToPlane(xyPlaneIntersection2, plane2);
-                        p4 = Intersection.LineToPlane(xyPlaneIntersection2, plane1);
+                        p1 = Intersection.LineToPlane(xzPlaneIntersection, plane1);
+                        p2 = Intersection.LineToPlane(xzPlaneIntersection, plane2);
+                        p3 = Intersection.LineToPlane(xzPlaneIntersection2, plane2);
+                        p4 = Intersection.LineToPlane(xzPlaneIntersection2, plane1);
 
                         if (p1 == null)
                         {
-                            p1 = Intersection.LineToPlane(xyPlaneIntersection, plane3);
+                            p1 = Intersection.LineToPlane(xzPlaneIntersection, plane3);
                         }
                         if (p2 == null)
                         {
-                            p2 = Intersection.LineToPlane(xyPlaneIntersection, plane4);
+                            p2 = Intersection.LineToPlane(xzPlaneIntersection, plane4);
                         }
                         if (p3 == null)
                         {
-                            p3 = Intersection.LineToPlane(xyPlaneIntersection2, plane4);
+                            p3 = Intersection.LineToPlane(xzPlaneIntersection2, plane4);
                         }
                         if (p4 == null)
                         {
-                            p4 = Intersection.LineToPlane(xyPlaneIntersection2, plane3);
+                            p4 = Intersection.LineToPlane(xzPlaneIntersection2, plane3);
                         }
                     }
                     catch (Exception)
@@ -173,97 +173,97 @@ namespace pelnovel
                 // calculation.
                 if (p1 != null && p2 != null && p4 != null)
                 {
-                    var tempVector = new Vector(p2 - p1);
+                    var cutVector = new Vector(p2 - p1);
                     var cutHypotenuseInZPlane = new Vector(100, 0, 100);
                     // Cut legs are projected onto a fixed 45 degree XZ direction and onto the
                     // face's own p1 to p4 direction; the bevel is read as the signed angle between
                     // these two.
-                    var cutLegInPlane = Geo.GetNormalVectorInPlane(tempVector, cutHypotenuseInZPlane);
+                    var cutLegInPlane = Geo.GetNormalVectorInPlane(cutVector, cutHypotenuseInZPlane);
 
                     var hypotenuseInCutProjectionToYPlane = new Vector(p4 - p1).GetNormal();
-                    var cutLeg90Degrees = Geo.GetNormalVectorInPlane(tempVector, hypotenuseInCutProjectionToYPlane);
+                    var cutLeg90Degrees = Geo.GetNormalVectorInPlane(cutVector, hypotenuseInCutProjectionToYPlane);
 
                     // The leg is turned so that it points toward negative X on the end side and
                     // toward positive X on the start side, which keeps the bevel measured from a
                     // matching direction at both ends.
-                    if (Compare.GT(cutLegInPlane.X, 0) && coordinatefloor == TopWeb)
+                    if (Compare.GT(cutLegInPlane.X, 0) && coordinateFloor == TopWeb)
                     {
                         cutLegInPlane *= -1;
                     }
-                    else if (Compare.LT(cutLegInPlane.X, 0) && coordinatefloor == BottomWeb)
+                    else if (Compare.LT(cutLegInPlane.X, 0) && coordinateFloor == BottomWeb)
                     {
                         cutLegInPlane *= -1;
                     }
 
-                    var tempAngle = RadiansToDegrees(bevelsaw1.GetAngleBetween(tempVector));
-                    double check = AngleBetweenVectorsXY(cutLeg90Degrees, cutLegInPlane);
+                    var saw = RadiansToDegrees(xDirection.GetAngleBetween(cutVector));
+                    double bevel = AngleBetweenVectorsXY(cutLeg90Degrees, cutLegInPlane);
 
                     // Saw on the end side is mirrored: for example, 70 degrees from local X is
                     // stored as 110. The bottom values are always the supplements of the top ones,
                     // so 110 and a bevel of 80 give bottom values of 70 and 100.
-                    if (coordinatefloor == TopWeb)
+                    if (coordinateFloor == TopWeb)
                     {
-                        tempAngle = 180 - tempAngle;
+                        saw = 180 - saw;
                         // A result of 1 writes to set 1 and a result of 2 writes to set 2. A face
                         // that reaches both Z extremes covers the whole depth, so it fills both
                         // sets.
-                        if (identifyStartOrEnd(p1, p2, p3, coordinatefloor) == 1)
+                        if (IdentifyStartOrEnd(p1, p2, p3, coordinateFloor) == 1)
                         {
-                            EndTopSaw1 = tempAngle;
-                            EndTopBevel1 = check;
-                            EndBottomSaw1 = 180 - tempAngle;
-                            EndBottomBevel1 = 180 - check;
-                            if (boundedside)
+                            EndTopSaw1 = saw;
+                            EndTopBevel1 = bevel;
+                            EndBottomSaw1 = 180 - saw;
+                            EndBottomBevel1 = 180 - bevel;
+                            if (fullDepth)
                             {
-                                EndTopSaw2 = tempAngle;
-                                EndTopBevel2 = check;
-                                EndBottomSaw2 = 180 - tempAngle;
-                                EndBottomBevel2 = 180 - check;
+                                EndTopSaw2 = saw;
+                                EndTopBevel2 = bevel;
+                                EndBottomSaw2 = 180 - saw;
+                                EndBottomBevel2 = 180 - bevel;
                             }
                         }
                         else
                         {
-                            EndTopSaw2 = tempAngle;
-                            EndTopBevel2 = check;
-                            EndBottomSaw2 = 180 - tempAngle;
-                            EndBottomBevel2 = 180 - check;
-                            if (boundedside)
+                            EndTopSaw2 = saw;
+                            EndTopBevel2 = bevel;
+                            EndBottomSaw2 = 180 - saw;
+                            EndBottomBevel2 = 180 - bevel;
+                            if (fullDepth)
                             {
-                                EndTopSaw1 = tempAngle;
-                                EndTopBevel1 = check;
-                                EndBottomSaw1 = 180 - tempAngle;
-                                EndBottomBevel1 = 180 - check;
+                                EndTopSaw1 = saw;
+                                EndTopBevel1 = bevel;
+                                EndBottomSaw1 = 180 - saw;
+                                EndBottomBevel1 = 180 - bevel;
                             }
                         }
                     }
                     else
                     {
-                        if (identifyStartOrEnd(p1, p2, p3, coordinatefloor) == 1)
+                        if (IdentifyStartOrEnd(p1, p2, p3, coordinateFloor) == 1)
                         {
-                            StartTopSaw1 = tempAngle;
-                            StartTopBevel1 = check;
-                            StartBottomSaw1 = 180 - tempAngle;
-                            StartBottomBevel1 = 180 - check;
-                            if (boundedside)
+                            StartTopSaw1 = saw;
+                            StartTopBevel1 = bevel;
+                            StartBottomSaw1 = 180 - saw;
+                            StartBottomBevel1 = 180 - bevel;
+                            if (fullDepth)
                             {
-                                StartTopSaw2 = tempAngle;
-                                StartTopBevel2 = check;
-                                StartBottomSaw2 = 180 - tempAngle;
-                                StartBottomBevel2 = 180 - check;
+                                StartTopSaw2 = saw;
+                                StartTopBevel2 = bevel;
+                                StartBottomSaw2 = 180 - saw;
+                                StartBottomBevel2 = 180 - bevel;
                             }
                         }
                         else
                         {
-                            StartTopSaw2 = tempAngle;
-                            StartTopBevel2 = check;
-                            StartBottomSaw2 = 180 - tempAngle;
-                            StartBottomBevel2 = 180 - check;
-                            if (boundedside)
+                            StartTopSaw2 = saw;
+                            StartTopBevel2 = bevel;
+                            StartBottomSaw2 = 180 - saw;
+                            StartBottomBevel2 = 180 - bevel;
+                            if (fullDepth)
                             {
-                                StartTopSaw1 = tempAngle;
-                                StartTopBevel1 = check;
-                                StartBottomSaw1 = 180 - tempAngle;
-                                StartBottomBevel1 = 180 - check;
+                                StartTopSaw1 = saw;
+                                StartTopBevel1 = bevel;
+                                StartBottomSaw1 = 180 - saw;
+                                StartBottomBevel1 = 180 - bevel;
                             }
                         }
                     }
@@ -271,7 +271,7 @@ namespace pelnovel
             }
             // Closed only at the end of the method, so each face's results are computed in one
             // coordinate system.
-            run.End();
+            partPlane.End();
         }
 
         /// <summary>
@@ -292,10 +292,10 @@ namespace pelnovel
                 temporaryPolys.RemoveAt(0);
                 // The second call can add at most one more face, so a group never grows past
                 // three.
-                RobustDetermination(ref contiguousPolygons, ref temporaryPolys, mins, maxes);
+                MoveOneContiguousPolygon(ref contiguousPolygons, ref temporaryPolys, mins, maxes);
                 if (contiguousPolygons.Count > 1)
                 {
-                    RobustDetermination(ref contiguousPolygons, ref temporaryPolys, mins, maxes);
+                    MoveOneContiguousPolygon(ref contiguousPolygons, ref temporaryPolys, mins, maxes);
                     if (contiguousPolygons.Count == 3)
                     {
                         for (int j = 0; j < contiguousPolygons.Count; j++)
@@ -323,22 +323,22 @@ namespace pelnovel
         }
 
         /// <summary>
-        /// Moves at most one face from resid into the group, namely the first that shares an
-        /// interior point with a group member. Stops after one move because resid has then been
-        /// changed.
+        /// Moves at most one face from remaining into the group, namely the first that shares an
+        /// interior point with a group member. Stops after one move because remaining has then
+        /// been changed.
         /// </summary>
-        private void RobustDetermination(ref List<Polygon> contiguousPolygons, ref List<Polygon> resid, Point mins, Point maxes)
+        private void MoveOneContiguousPolygon(ref List<Polygon> contiguousPolygons, ref List<Polygon> remaining, Point mins, Point maxes)
         {
             bool compareResult = false;
-            for (int i = 0; i < resid.Count; i++)
+            for (int i = 0; i < remaining.Count; i++)
             {
                 for (int j = 0; j < contiguousPolygons.Count; j++)
                 {
-                    bool compare = IsPolygonBounded(contiguousPolygons[j], resid[i], mins, maxes);
+                    bool compare = IsPolygonBounded(contiguousPolygons[j], remaining[i], mins, maxes);
                     if (compare)
                     {
-                        contiguousPolygons.Add(resid[i]);
-                        resid.RemoveAt(i);
+                        contiguousPolygons.Add(remaining[i]);
+                        remaining.RemoveAt(i);
                         compareResult = true;
                         break;
                     }
@@ -357,7 +357,7 @@ namespace pelnovel
         /// </summary>
         private List<Polygon> CreateBBoxFloors(Point mins, Point maxes)
         {
-            var bu = new List<Polygon>();
+            var floors = new List<Polygon>();
             Polygon tempPolygon;
 
             Point p1 = new Point(mins);
@@ -374,44 +374,44 @@ namespace pelnovel
             tempPolygon.Points.Add(p2);
             tempPolygon.Points.Add(p3);
             tempPolygon.Points.Add(p4);
-            bu.Add(tempPolygon);
+            floors.Add(tempPolygon);
 
             tempPolygon = new Polygon();
             tempPolygon.Points.Add(p5);
             tempPolygon.Points.Add(p6);
             tempPolygon.Points.Add(p7);
             tempPolygon.Points.Add(p8);
-            bu.Add(tempPolygon);
+            floors.Add(tempPolygon);
 
             tempPolygon = new Polygon();
             tempPolygon.Points.Add(p1);
             tempPolygon.Points.Add(p4);
             tempPolygon.Points.Add(p8);
             tempPolygon.Points.Add(p5);
-            bu.Add(tempPolygon);
+            floors.Add(tempPolygon);
 
             tempPolygon = new Polygon();
             tempPolygon.Points.Add(p2);
             tempPolygon.Points.Add(p3);
             tempPolygon.Points.Add(p7);
             tempPolygon.Points.Add(p6);
-            bu.Add(tempPolygon);
+            floors.Add(tempPolygon);
 
             tempPolygon = new Polygon();
             tempPolygon.Points.Add(p1);
             tempPolygon.Points.Add(p2);
             tempPolygon.Points.Add(p6);
             tempPolygon.Points.Add(p5);
-            bu.Add(tempPolygon);
+            floors.Add(tempPolygon);
 
             tempPolygon = new Polygon();
             tempPolygon.Points.Add(p4);
             tempPolygon.Points.Add(p3);
             tempPolygon.Points.Add(p7);
             tempPolygon.Points.Add(p8);
-            bu.Add(tempPolygon);
+            floors.Add(tempPolygon);
 
-            return bu;
+            return floors;
         }
 
         /// <summary>
@@ -430,7 +430,7 @@ namespace pelnovel
                     var polyAppend = new Polygon();
                     while (vertexEnumerator.MoveNext())
                     {
-                        var outputPoint = polyAppend.Points.Add(vertexEnumerator.Current);
+                        polyAppend.Points.Add(vertexEnumerator.Current);
                     }
                     if (polyAppend.Points.Count <= 2)
                     {
@@ -446,7 +446,7 @@ namespace pelnovel
         /// Drops faces lying on a bounding box side. Faces parallel to X are kept only if their
         /// plane cuts the solid, so other faces along the length are left out.
         /// </summary>
-        private List<Polygon> FilterNormalAndOutsideOfBBoxPolygons(List<Polygon> solidPolygons, List<Polygon> bboxFloors, Part selectedPrt)
+        private List<Polygon> FilterNormalAndOutsideOfBBoxPolygons(List<Polygon> solidPolygons, List<Polygon> bboxFloors, Part selectedPart)
         {
             var resultingPolys = new List<Polygon>();
             foreach (Polygon polygon in solidPolygons)
@@ -455,11 +455,10 @@ namespace pelnovel
                 var plane0 = GetPlaneFromPolygon(polygon);
                 for (int i = 0; i < bboxFloors.Count; i++)
                 {
-                    Polygon pSolidList = bboxFloors[i];
-                    var planeSolidList = GetPlaneFromPolygon(pSolidList);
+                    var floorPlane = GetPlaneFromPolygon(bboxFloors[i]);
                     // Both parallel and at zero distance are needed; a parallel face set back from
                     // the box side is kept.
-                    if (Parallel.PlaneToPlane(plane0, planeSolidList) && Compare.ZR(Distance.PointToPlane(polygon.Points[0] as Point, planeSolidList)))
+                    if (Parallel.PlaneToPlane(plane0, floorPlane) && Compare.ZR(Distance.PointToPlane(polygon.Points[0] as Point, floorPlane)))
                     {
                         sameAsRoof = true;
                     }
@@ -468,10 +467,9 @@ namespace pelnovel
                 {
                     continue;
                 }
-                var gaw = GetPlaneFromPolygon(polygon);
-                if (Parallel.LineToPlane(new Line(new Point(), new Vector(100, 0, 0)), gaw))
+                if (Parallel.LineToPlane(new Line(new Point(), new Vector(100, 0, 0)), plane0))
                 {
-                    if (!Outsideness(polygon, selectedPrt))
+                    if (!PlaneCutsSolid(polygon, selectedPart))
                     {
                         continue;
                     }
@@ -501,12 +499,12 @@ namespace pelnovel
             return g;
         }
 
-        private bool Outsideness(Polygon outPoly, Part selectedPart)
+        private bool PlaneCutsSolid(Polygon polygon, Part selectedPart)
         {
             bool result = false;
-            var p1 = outPoly.Points[0] as Point;
-            var p2 = outPoly.Points[1] as Point;
-            var p3 = outPoly.Points[2] as Point;
+            var p1 = polygon.Points[0] as Point;
+            var p2 = polygon.Points[1] as Point;
+            var p3 = polygon.Points[2] as Point;
             if (Intersect.IntersectAllFaces(selectedPart.GetSolid(), p1, p2, p3).Count > 0)
             {
                 result = true;
@@ -527,14 +525,14 @@ namespace pelnovel
             {
                 int next = (i + 1) % p.Count;
                 // A single face has no neighbour to join with.
-                bool isBounded = next != i && IsPolygonBounded(p[next], p[i]);
-                if (isBounded && IsCollinear(p[i], p[next]))
+                bool coplanar = next != i && IsCoplanar(p[next], p[i]);
+                if (coplanar && SharesVertex(p[i], p[next]))
                 {
-                    var go = new Polygon();
-                    go.Points.AddRange(p[i].Points);
-                    go.Points.AddRange(p[next].Points);
-                    RemovePointsOnSameSegment(go);
-                    resultList.Add(go);
+                    var joined = new Polygon();
+                    joined.Points.AddRange(p[i].Points);
+                    joined.Points.AddRange(p[next].Points);
+                    RemovePointsOnSameSegment(joined);
+                    resultList.Add(joined);
                     // Skips the face that was just joined.
                     i++;
                     if (next == 0)
@@ -572,10 +570,9 @@ namespace pelnovel
         }
 
         /// <summary>
-        /// Despite the name, this returns true when the two polygons share at least one exact
-        /// vertex.
+        /// True when the two polygons share at least one exact vertex.
         /// </summary>
-        private bool IsCollinear(Polygon p1, Polygon p2)
+        private bool SharesVertex(Polygon p1, Polygon p2)
         {
             bool result = false;
             foreach (Point p in p2.Points)
@@ -593,14 +590,14 @@ namespace pelnovel
         /// True only if the polygons share points and every shared point lies strictly inside the X
         /// range. With no shared point, the result is false.
         /// </summary>
-        private bool IsPolygonBounded(Polygon p1, Polygon p2, Point p3, Point p4)
+        private bool IsPolygonBounded(Polygon p1, Polygon p2, Point mins, Point maxes)
         {
             bool result = false;
             foreach (Point p in p2.Points)
             {
                 if (p1.Points.Contains(p))
                 {
-                    result = Compare.GT(p.X, p3.X) && Compare.LT(p.X, p4.X);
+                    result = Compare.GT(p.X, mins.X) && Compare.LT(p.X, maxes.X);
                     if (!result)
                     {
                         break;
@@ -614,12 +611,12 @@ namespace pelnovel
         /// True when every point of p1 lies within 1 unit of p2's plane, so the tolerance is an
         /// absolute distance, not an angle.
         /// </summary>
-        private bool IsPolygonBounded(Polygon p1, Polygon p2)
+        private bool IsCoplanar(Polygon p1, Polygon p2)
         {
             bool result = true;
-            SetPlane v = new SetPlane(new Model());
-            v.Add(new Polygon[] { p1, p2 });
-            v.Begin(getPlane(Geo.ConvertPolygon(p2)));
+            SetPlane plane = new SetPlane(new Model());
+            plane.Add(new Polygon[] { p1, p2 });
+            plane.Begin(GetPlane(Geo.ConvertPolygon(p2)));
             foreach (Point p in p1.Points)
             {
                 if (Compare.GT(Math.Abs(p.Z), 1))
@@ -628,7 +625,7 @@ namespace pelnovel
                     break;
                 }
             }
-            v.End();
+            plane.End();
             return result;
         }
 
@@ -636,7 +633,7 @@ namespace pelnovel
         /// Origin is the second point, and the axes run toward the first and third. Returns null
         /// for fewer than three points.
         /// </summary>
-        private CoordinateSystem getPlane(List<Point> points)
+        private CoordinateSystem GetPlane(List<Point> points)
         {
             CoordinateSystem cs = null;
             if (points.Count > 2)
@@ -653,14 +650,14 @@ namespace pelnovel
         /// Makes the plane normal point toward positive X on the end side and negative X on the
         /// start side. Returns 2 if the normal then points down in Z; otherwise it returns 1.
         /// </summary>
-        private int identifyStartOrEnd(Point p1, Point p2, Point v, int FOUND_SIDE)
+        private int IdentifyStartOrEnd(Point p1, Point p2, Point p3, int foundSide)
         {
             int result = 1;
             var v1 = new Vector(p2 - p1);
-            var v2 = new Vector(v - p1);
+            var v2 = new Vector(p3 - p1);
             var xlPlane = new GeometricPlane(p1, v1, v2);
 
-            switch (FOUND_SIDE)
+            switch (foundSide)
             {
                 case TopWeb:
                     if (Compare.LT(xlPlane.Normal.X, 0))
@@ -688,43 +685,41 @@ namespace pelnovel
         /// </summary>
         private double AngleBetweenVectorsXY(Vector vectorStart, Vector vectorEnd)
         {
-            double result = 0;
             double angle = RadiansToDegrees(vectorStart.GetAngleBetween(vectorEnd));
             if (Compare.GT(vectorStart.GetNormal().Cross(vectorEnd.GetNormal()).GetNormal().Y, 0))
             {
                 angle = 360 - angle;
             }
-            result = angle;
-            return result;
+            return angle;
         }
 
         private double RadiansToDegrees(double angle)
         {
-            return angle * (180 / Math.PI);
+            return angle * Constants.RAD_TO_DEG;
         }
 
         /// <summary>
         /// Gives TopFlange (2) when the part's bounding box reaches or crosses the XY plane of the
         /// current work plane; otherwise it gives BottomFlange (1).
         /// </summary>
-        private int GetCoordinateFloor(Part TemporaryPart)
+        private int GetCoordinateFloor(Part part)
         {
-            var g = new GeometricPlane(new Point(), new Vector(100, 0, 0), new Vector(0, 100, 0));
-            var sp = new SetPlane(new Model());
-            sp.Begin(TemporaryPart.GetCoordinateSystem());
-            var wp = TemporaryPart.GetSolid().MinimumPoint;
-            var np = TemporaryPart.GetSolid().MaximumPoint;
-            var ll1 = new LineSegment(new Point(wp), new Point(wp.X, wp.Y, np.Z));
-            var ll2 = new LineSegment(new Point(wp), new Point(wp.X, np.Y, wp.Z));
+            var xyPlane = new GeometricPlane(new Point(), new Vector(100, 0, 0), new Vector(0, 100, 0));
+            var partPlane = new SetPlane(new Model());
+            partPlane.Begin(part.GetCoordinateSystem());
+            var minimumPoint = part.GetSolid().MinimumPoint;
+            var maximumPoint = part.GetSolid().MaximumPoint;
+            var zEdge = new LineSegment(new Point(minimumPoint), new Point(minimumPoint.X, minimumPoint.Y, maximumPoint.Z));
+            var yEdge = new LineSegment(new Point(minimumPoint), new Point(minimumPoint.X, maximumPoint.Y, minimumPoint.Z));
             // The corner lines are defined in part coordinates and then mapped back to the current
-            // work plane when sp ends, so the tests below are made in the face's plane.
-            sp.Add(new Point[]{ ll1.Point1, ll1.Point2, ll2.Point1, ll2.Point2 });
-            sp.End();
+            // work plane when partPlane ends, so the tests below are made in the face's plane.
+            partPlane.Add(new Point[]{ zEdge.Point1, zEdge.Point2, yEdge.Point1, yEdge.Point2 });
+            partPlane.End();
 
             int result = BottomFlange;
-            if (Intersection.LineSegmentToPlane(ll2, g) != null ||
-                Intersection.LineSegmentToPlane(ll1, g) != null ||
-                Compare.ZR(ll1.Point1.Z) || Compare.ZR(ll1.Point2.Z) || Compare.ZR(ll2.Point1.Z) || Compare.ZR(ll2.Point2.Z))
+            if (Intersection.LineSegmentToPlane(yEdge, xyPlane) != null ||
+                Intersection.LineSegmentToPlane(zEdge, xyPlane) != null ||
+                Compare.ZR(zEdge.Point1.Z) || Compare.ZR(zEdge.Point2.Z) || Compare.ZR(yEdge.Point1.Z) || Compare.ZR(yEdge.Point2.Z))
             {
                 result = TopFlange;
             }
@@ -735,28 +730,28 @@ namespace pelnovel
         /// True when the polygon has points at both the lowest and highest Z of the solid, so the
         /// cut spans the full depth of the section.
         /// </summary>
-        private bool IsPolygonBoundedOnX0Side(Polygon p0, Point m, Point n)
+        private bool SpansFullDepth(Polygon polygon, Point maximum, Point minimum)
         {
-            bool boundedSide = false;
-            bool insideX0Side = false;
-            bool outsideX0Side = false;
-            foreach (Point p in p0.Points)
+            bool fullDepth = false;
+            bool reachesMaximumZ = false;
+            bool reachesMinimumZ = false;
+            foreach (Point p in polygon.Points)
             {
-                if (Compare.EQ(p.Z, m.Z))
+                if (Compare.EQ(p.Z, maximum.Z))
                 {
-                    insideX0Side = true;
+                    reachesMaximumZ = true;
                 }
-                if (Compare.EQ(p.Z, n.Z))
+                if (Compare.EQ(p.Z, minimum.Z))
                 {
-                    outsideX0Side = true;
+                    reachesMinimumZ = true;
                 }
             }
 
-            if (insideX0Side && outsideX0Side)
+            if (reachesMaximumZ && reachesMinimumZ)
             {
-                boundedSide = true;
+                fullDepth = true;
             }
-            return boundedSide;
+            return fullDepth;
         }
     }
 }
