@@ -124,11 +124,11 @@ namespace pelnovel
                     // two distinct hull points. The second hull point serves as the "previous"
                     // point, so the turn is measured as if arriving at convexHull[0] from
                     // convexHull[1].
-                    LineSegment ianoCandidata = GetProjectedShape.ProjectionGeometry.FindNearestSegment(convexHull[0], convexHull[1], auxiliar);
+                    LineSegment lineaCandidata = GetProjectedShape.ProjectionGeometry.FindNearestSegment(convexHull[0], convexHull[1], auxiliar);
                     // The trace starts at the end of the chosen segment opposite the hull corner.
-                    pointdelPolyContorno = GetProjectedShape.ProjectionGeometry.GetEndpointAwayFrom(ianoCandidata, convexHull[0]);
+                    pointdelPolyContorno = GetProjectedShape.ProjectionGeometry.GetEndpointAwayFrom(lineaCandidata, convexHull[0]);
                     // añadir esta line a la lista pts
-                    pts.Add(ianoCandidata);
+                    pts.Add(lineaCandidata);
                 }
                 #endregion
 
@@ -139,10 +139,10 @@ namespace pelnovel
                     #region Seleccionar lineas del poligono interior
                     // TraceOutline removes the first entry from pts as it starts, and it also
                     // removes entries as it follows them.
-                    List<LineSegment> IniocioyUltimoPOintIntersecDelMasInterno = GetProjectedShape.ProjectionGeometry.TraceOutline(ltsCandidatas, pts, pointdelPolyContorno);
+                    List<LineSegment> lineasDelContorno = GetProjectedShape.ProjectionGeometry.TraceOutline(ltsCandidatas, pts, pointdelPolyContorno);
 
                     //Recoger los puntos interiores
-                    System.Collections.ArrayList puntosDelInterior = GetProjectedShape.ProjectionGeometry.GetOrderedPointArray(pointdelPolyContorno, IniocioyUltimoPOintIntersecDelMasInterno);
+                    System.Collections.ArrayList puntosDelInterior = GetProjectedShape.ProjectionGeometry.GetOrderedPointArray(pointdelPolyContorno, lineasDelContorno);
                     #endregion
 
                     #region Crear poligono
@@ -205,13 +205,13 @@ namespace pelnovel
                 //Copiar en la lista solo aquellas lineas que tengan
                 //puntos que coincidan con el punto de entrada
                 List<LineSegment> result = new List<LineSegment>();
-                foreach (LineSegment auxstru in segments)
+                foreach (LineSegment segment in segments)
                 {
                     // A segment matches if either end coincides with the point, so the result has
                     // no fixed orientation.
-                    if (Geo.CompareTwoPoints2D(point, auxstru.Point1) || Geo.CompareTwoPoints2D(point, auxstru.Point2))
+                    if (Geo.CompareTwoPoints2D(point, segment.Point1) || Geo.CompareTwoPoints2D(point, segment.Point2))
                     {
-                        result.Add(auxstru);
+                        result.Add(segment);
                     }
                 }
                 return result;
@@ -436,7 +436,7 @@ namespace pelnovel
 
                 // Calculamos el angulo entre el perpendicular y la segunda linea
                 Vector v3 = new Vector(e - vertex);
-                double pi = GetAngleDegrees(v2, v3);
+                double perpendicularAngle = GetAngleDegrees(v2, v3);
 
                 double alfa = GetAngleDegrees(v1, v3);
 
@@ -445,7 +445,7 @@ namespace pelnovel
                 // (0,-1,0). An outgoing vector v3 = (0,-1,0) gives -90. v3 = (0,1,0) gives +90. v3
                 // = (1,0,0), going straight on, gives 0. v3 = (-1,0,0), going back along the same
                 // line, gives 180 negated to -180.
-                if (Compare.LE(pi, 90))
+                if (Compare.LE(perpendicularAngle, 90))
                 {
                     alfa2 = alfa * -1;
                 }
@@ -476,29 +476,29 @@ namespace pelnovel
                 double alfa;
 
                 // Recojo cual sera el utimo punto de la linea de referencia
-                Point dof = GetFarEndpoint(vertex, reference);
+                Point farPoint = GetFarEndpoint(vertex, reference);
 
                 // v1 and v2 follow the same convention as GetSignedAngleAtPoint. All angles in the
                 // list are measured against one reference direction, so they can be compared with
                 // each other.
-                Vector v1 = new Vector(vertex - dof);
+                Vector v1 = new Vector(vertex - farPoint);
                 Vector v2 = new Vector(v1.Y, -v1.X, 0);
 
                 // Hacemos el calculo para el resto de las lineas
                 foreach (LineSegment lineSegment in segments)
                 {
                     // Calculamos datos temporales necesarios
-                    dof = GetFarEndpoint(vertex, lineSegment);
-                    Vector v3 = new Vector(dof - vertex);
+                    farPoint = GetFarEndpoint(vertex, lineSegment);
+                    Vector v3 = new Vector(farPoint - vertex);
 
                     // Inicialización de variables
                     double ang2;
-                    double pi = GetAngleDegrees(v2, v3);
+                    double perpendicularAngle = GetAngleDegrees(v2, v3);
 
                     alfa = GetAngleDegrees(v1, v3);
 
                     // verficamos el angulo con la perpendicular para corregir el signo
-                    if (Compare.LE(pi, 90))
+                    if (Compare.LE(perpendicularAngle, 90))
                     {
                         ang2 = alfa * -1;
                     }
@@ -549,7 +549,7 @@ namespace pelnovel
             {
                 // lista de resultados
                 List<LineSegment> boundary = new List<LineSegment>();
-                List<LineSegment> got = new List<LineSegment>();
+                List<LineSegment> matches = new List<LineSegment>();
                 bool segundaVarianteDePuntoDeInicio = false;
                 // seleccionar las lineas que corresponden al contorno exterior
                 for (int index = 0; index < convexHullPoints.Count; index++)
@@ -559,7 +559,7 @@ namespace pelnovel
                     if (index == convexHullPoints.Count - 1)
                     {
                         // linea de cierre del contorno
-                        got = ltsCandidatas.FindAll(obj =>
+                        matches = ltsCandidatas.FindAll(obj =>
                             Geo.CompareTwoPoints2D(obj.Point1, convexHullPoints[index]) &&
                             Geo.CompareTwoPoints2D(obj.Point2, convexHullPoints[0]) ||
                             Geo.CompareTwoPoints2D(obj.Point2, convexHullPoints[index]) &&
@@ -567,7 +567,7 @@ namespace pelnovel
                         // The start point is taken from the first hull edge that has a matching
                         // segment, and later matches do not move it. It is the second vertex of
                         // that edge, or vertex 0 for the closing edge.
-                        if (!segundaVarianteDePuntoDeInicio && got.Count != 0)
+                        if (!segundaVarianteDePuntoDeInicio && matches.Count != 0)
                         {
                             segundaVarianteDePuntoDeInicio = true;
                             pointOfStart = convexHullPoints[0];
@@ -577,12 +577,12 @@ namespace pelnovel
                     {
                         // Segments match in either direction, so the orientation of a segment
                         // relative to the hull edge does not matter.
-                        got = ltsCandidatas.FindAll(obj =>
+                        matches = ltsCandidatas.FindAll(obj =>
                             Geo.CompareTwoPoints2D(obj.Point1, convexHullPoints[index]) &&
                             Geo.CompareTwoPoints2D(obj.Point2, convexHullPoints[index + 1]) ||
                             Geo.CompareTwoPoints2D(obj.Point2, convexHullPoints[index]) &&
                             Geo.CompareTwoPoints2D(obj.Point1, convexHullPoints[index + 1]));
-                        if (!segundaVarianteDePuntoDeInicio && got.Count != 0)
+                        if (!segundaVarianteDePuntoDeInicio && matches.Count != 0)
                         {
                             segundaVarianteDePuntoDeInicio = true;
                             pointOfStart = convexHullPoints[index + 1];
@@ -591,9 +591,9 @@ namespace pelnovel
 
                     // Every segment that lies exactly on a hull edge is collected, in hull order.
                     // An empty result means no segment spans a whole hull edge.
-                    foreach (LineSegment slIz2UAt in got)
+                    foreach (LineSegment segment in matches)
                     {
-                        boundary.Add(slIz2UAt);
+                        boundary.Add(segment);
                     }
                 }
                 return boundary;
@@ -616,19 +616,19 @@ namespace pelnovel
                     if (Geo.CompareTwoPoints2D(start, segments[0].Point1))
                     {
                         // Creamos el punto temporal x intercambio
-                        Point temPoint1 = new Point(segments[0].Point1);
+                        Point tempPoint = new Point(segments[0].Point1);
                         segments[0].Point1 = segments[0].Point2;
-                        segments[0].Point2 = temPoint1;
+                        segments[0].Point2 = tempPoint;
                     }
                 }
 
                 //crear la list candidata a devolverse como resultado
-                foreach (LineSegment slDt8AAt in segments)
+                foreach (LineSegment segment in segments)
                 {
                     // insertar el primero
-                    points.Add(slDt8AAt.Point1);
+                    points.Add(segment.Point1);
                     // insertar el segundo
-                    points.Add(slDt8AAt.Point2);
+                    points.Add(segment.Point2);
                 }
 
                 // asegurarnos de que todos los puntos de la lista no se repiten
@@ -653,19 +653,19 @@ namespace pelnovel
                     if (Geo.CompareTwoPoints2D(start, segments[0].Point1))
                     {
                         // Creamos el punto temporal x intercambio
-                        Point tempPoin9 = new Point(segments[0].Point1);
+                        Point tempPoint = new Point(segments[0].Point1);
                         segments[0].Point1 = segments[0].Point2;
-                        segments[0].Point2 = tempPoin9;
+                        segments[0].Point2 = tempPoint;
                     }
                 }
 
                 //crear la list candidata a devolverse como resultado
-                foreach (LineSegment s1hAMAt in segments)
+                foreach (LineSegment segment in segments)
                 {
                     // insertar el primero
-                    points.Add(s1hAMAt.Point1);
+                    points.Add(segment.Point1);
                     // insertar el segundo
-                    points.Add(s1hAMAt.Point2);
+                    points.Add(segment.Point2);
                 }
                 // asegurarnos de que todos los puntos de la lista no se repiten
                 RemoveRepeatedPoints(points);
@@ -887,12 +887,12 @@ namespace pelnovel
             {
                 // recogida de puntos
                 List<Point> points = new List<Point>();
-                foreach (LineSegment slLwx50At in segments)
+                foreach (LineSegment segment in segments)
                 {
                     // El primer punto recogido
-                    points.Add(slLwx50At.Point1);
+                    points.Add(segment.Point1);
                     // El segundo punto recogido
-                    points.Add(slLwx50At.Point2);
+                    points.Add(segment.Point2);
                 }
 
                 RemoveRepeatedPoints(points);
