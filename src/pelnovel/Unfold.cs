@@ -335,12 +335,12 @@ namespace pelnovel
                 line.Point2.Y = s2.Y;
                 var dist = Geo.GetDistanceBeetveenTwoPoints3D(s1, s2);
 
-                var points2 = Geo.GetClosestPointsBetweenTwoLineSegments3D(line.Point1, line.Point2, longP1, longP2,
+                var closestPoints = Geo.GetClosestPointsBetweenTwoLineSegments3D(line.Point1, line.Point2, longP1, longP2,
                     false);
                 var setPlane2 = new SetPlane(model);
                 // Moving the end by 1 in Y keeps the three plane points from being collinear.
                 line.Point2.Y += 1;
-                setPlane2.Begin(points2[0], line.Point2, points2[1]);
+                setPlane2.Begin(closestPoints[0], line.Point2, closestPoints[1]);
 
                 var newPoint1 = new Point(-leftSpace, 0.0, 0.0);
                 var newPoint2 = new Point(dist + newPoint1.X, 0.0, 0.0);
@@ -484,7 +484,7 @@ namespace pelnovel
             return length;
         }
 
-        // Get the rebar length.
+        // Get the developed length of the rebar up to the selected segment.
         private static double GetEdgeBendLength(RebarGeometry geometry, int selectedIndex)
         {
             var arrayList = geometry.BendingRadiuses;
@@ -608,11 +608,8 @@ namespace pelnovel
         // Returns an int within the collection.
         private static int Index(int min, int max, int value)
         {
-            var crossRebarDistancesIndex = value;
-            var distancesIndexMin = min;
-
-            if (crossRebarDistancesIndex >= distancesIndexMin)
-                return (crossRebarDistancesIndex <= max) ? value : max;
+            if (value >= min)
+                return (value <= max) ? value : max;
             else
                 return min;
         }
@@ -644,29 +641,29 @@ namespace pelnovel
             var longestPart = index;
             var retVal = new LineSegment();
             var plane1 = new SetPlane(model);
-            var points2 = new List<Point>();
+            var points = new List<Point>();
 
-            for (var index2 = 0; index2 < geometry.Shape.Points.Count; ++index2)
-                points2.Add((Point)geometry.Shape.Points[index2]);
-            plane1.Add(points2.ToArray());
-            plane1.Begin(Geo.GetCoordinateSystemFromPolygon(points2));
+            for (var i = 0; i < geometry.Shape.Points.Count; ++i)
+                points.Add((Point)geometry.Shape.Points[i]);
+            plane1.Add(points.ToArray());
+            plane1.Begin(Geo.GetCoordinateSystemFromPolygon(points));
             plane1.RemoveAllPoints();
-            double num3 = RebarLength(Geo.RoundPath2D(points2, geometry.BendingRadiuses, geometry.Diameter));
+            double totalLength = RebarLength(Geo.RoundPath2D(points, geometry.BendingRadiuses, geometry.Diameter));
             if (longest)
                 longestPart = LongestPointOfPolyline(geometry.Shape);
-            var rebarLength = GetEdgeBendLength(geometry, longestPart);
+            var bendLength = GetEdgeBendLength(geometry, longestPart);
             var plane2 = new SetPlane(model);
-            var point1 = new Point(points2[longestPart - 1]);
+            var point1 = new Point(points[longestPart - 1]);
             // A point 10 above the segment start defines the local plane's third axis; a vertical
             // segment would make these points collinear.
             point1.Z += 10.0;
-            plane2.Add(new[] {points2[longestPart - 1], points2[longestPart]});
-            plane2.Begin(points2[longestPart - 1], points2[longestPart], point1);
-            retVal.Point1 = new Point(0.0, points2[longestPart - 1].Y, points2[longestPart].Z);
-            retVal.Point1.X -= rebarLength;
+            plane2.Add(new[] {points[longestPart - 1], points[longestPart]});
+            plane2.Begin(points[longestPart - 1], points[longestPart], point1);
+            retVal.Point1 = new Point(0.0, points[longestPart - 1].Y, points[longestPart].Z);
+            retVal.Point1.X -= bendLength;
             // Total length is the rounded path length, so the unfolded segment spans the full
             // developed bar.
-            retVal.Point2 = new Point(num3 - rebarLength, retVal.Point1.Y, retVal.Point1.Z);
+            retVal.Point2 = new Point(totalLength - bendLength, retVal.Point1.Y, retVal.Point1.Z);
             plane2.RemoveAllPoints();
             plane2.Add(new []{retVal.Point1, retVal.Point2});
             plane2.End();
