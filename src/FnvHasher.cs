@@ -2,16 +2,16 @@ internal sealed class FnvHasher
 {
 	internal static uint ComputeHash(string text)
 	{
-		uint num = 0u;
+		uint hash = 0u;
 		if (text != null)
 		{
 			// 32-bit FNV-1a: XOR each UTF-16 character, then multiply; null gives 0.
-			num = 2166136261u;
+			hash = 2166136261u;
 			for (int i = 0; i < text.Length; i++)
 			{
-				num = (text[i] ^ num) * 16777619u;
+				hash = (text[i] ^ hash) * 16777619u;
 			}
 		}
-		return num;
+		return hash;
 	}
 }
