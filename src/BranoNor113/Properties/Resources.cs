@@ -15,7 +15,7 @@ namespace BranoNor113.Properties
 		private static CultureInfo resourceCulture;
 
 		[EditorBrowsable(EditorBrowsableState.Advanced)]
-		internal static ResourceManager ResourceStore
+		internal static ResourceManager ResourceManager
 		{
 			get
 			{
