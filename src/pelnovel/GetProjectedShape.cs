@@ -23,9 +23,8 @@ namespace pelnovel
             Model thisTeklaModel = new Model();
             var modelObj = thisTeklaModel.SelectModelObject(partId);
 
-            // The body always returns on its first pass, so this loop runs at most once and acts
-            // as a null check. A missing object gives false.
-            while (modelObj != null)
+            // A missing object gives false.
+            if (modelObj != null)
             {
                 var result = false;
                 // Objects that are not a Part are found but not projected, and the call reports
@@ -53,9 +52,8 @@ namespace pelnovel
             Model thisTeklaModel = new Model();
             var modelObj = thisTeklaModel.SelectModelObject(partId);
 
-            // The body always returns on its first pass, so this loop runs at most once and acts
-            // as a null check. A missing object gives false.
-            while (modelObj != null)
+            // A missing object gives false.
+            if (modelObj != null)
             {
                 var result = false;
                 // Objects that are not a Part are found but not projected, and the call reports

@@ -44,14 +44,14 @@ namespace pelnovel
             {
                 switch (reinforcement)
                 {
-                    case RebarMesh _:
-                        retVals.AddRange(RebarMesh((RebarMesh) reinforcement, unfoldByLongest, model));
+                    case RebarMesh rebarMesh:
+                        retVals.AddRange(RebarMesh(rebarMesh, unfoldByLongest, model));
                         continue;
-                    case SingleRebar _:
-                        retVals.AddRange(RebarSingle((SingleRebar) reinforcement, unfoldByLongest, model));
+                    case SingleRebar singleRebar:
+                        retVals.AddRange(RebarSingle(singleRebar, unfoldByLongest, model));
                         continue;
-                    case RebarGroup _:
-                        retVals.AddRange(RebarGroup((RebarGroup) reinforcement, model));
+                    case RebarGroup rebarGroup:
+                        retVals.AddRange(RebarGroup(rebarGroup, model));
                         continue;
                 }
             }
